@@ -249,12 +249,6 @@ namespace LotusLandStory
                             if (this.Wearer.needs.food == null)
 							{
 								this.HitPoints -= 40;
-								if (this.HitPoints <= 0)
-                                {
-                                    // After Destroy the code keeps using this object and its
-                                    // Wearer to finish the reset and any brain damage.
-                                    this.Destroy(DestroyMode.Vanish);
-                                }
                                 // Setting the counter to the cooldown length makes the ability
                                 // ready immediately.
                                 this.ticksOfLightningStrike = this.TicksLightningStrikeCoolDown;
@@ -268,6 +262,12 @@ namespace LotusLandStory
 										int amount = num;
 										this.Wearer.TakeDamage(new DamageInfo(damageDef, amount, -1f, this.Wearer, brain, def, DamageInfo.SourceCategory.ThingOrUnknown));
                                     }
+                                }
+								if (this.HitPoints <= 0)
+                                {
+                                    // Destroyed last, so the brain damage above still finds
+                                    // the Wearer.
+                                    this.Destroy(DestroyMode.Vanish);
                                 }
                             }
 							else if (this.Wearer != null && this.Wearer.needs.food.CurLevel > this.Wearer.needs.food.MaxLevel * this.FoodLightningStrikeResetCost)
@@ -335,10 +335,6 @@ namespace LotusLandStory
                             if (this.Wearer.needs.food == null)
 							{
 								this.HitPoints -= 40;
-								if (this.HitPoints <= 0)
-                                {
-                                    this.Destroy(DestroyMode.Vanish);
-                                }
                                 this.ticksOfMeteoriteImpact = this.TicksMeteoriteImpactCoolDown;
 								if (Rand.Chance(this.ChanceGetBrainHurt))
                                 {
@@ -350,6 +346,10 @@ namespace LotusLandStory
 										int amount = num;
 										this.Wearer.TakeDamage(new DamageInfo(damageDef, amount, -1f, this.Wearer, brain, def, DamageInfo.SourceCategory.ThingOrUnknown));
                                     }
+                                }
+								if (this.HitPoints <= 0)
+                                {
+                                    this.Destroy(DestroyMode.Vanish);
                                 }
                             }
 							else if (this.Wearer != null && this.Wearer.needs.food.CurLevel > this.Wearer.needs.food.MaxLevel * this.FoodMeteoriteImpactResetCost)

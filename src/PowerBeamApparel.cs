@@ -161,10 +161,6 @@ namespace LotusLandStory
                             if (Wearer.needs.food == null)
                             {
                                 HitPoints -= 100;
-                                if (HitPoints <= 0)
-                                {
-                                    this.Destroy();
-                                }
                                 ticksOfPowerBeam = TicksPowerBeamCoolDown;
                                 // Each recharge has a ChanceGetBrainHurt chance of 1 to 5 flame
                                 // damage to the brain, with the wearer as instigator; nothing
@@ -179,6 +175,10 @@ namespace LotusLandStory
                                         int num = randomDamge;
                                         Wearer.TakeDamage(new DamageInfo(damageDef, num, -1f, Wearer, brain, def));
                                     }
+                                }
+                                if (HitPoints <= 0)
+                                {
+                                    this.Destroy();
                                 }
                             }
                             else if (Wearer != null && Wearer.needs.food.CurLevel > Wearer.needs.food.MaxLevel * FoodResetCost)

@@ -189,12 +189,6 @@ namespace LotusLandStory
                                 {
                                     // 减少耐久
                                     this.HitPoints -= 60;
-                                    if(this.HitPoints <= 0)
-                                    {
-                                        // Gear is destroyed at zero durability but the reset below
-                                        // still runs and can still burn the wearer.
-                                        this.Destroy();
-                                    }
                                     // 重置 冲击波
                                     this.ResetPsychicShockState();
                                     // 概率损伤脑袋
@@ -207,6 +201,12 @@ namespace LotusLandStory
                                             // at the brain part.
                                             this.Wearer.TakeDamage(new DamageInfo(DamageDefOf.Flame, (int)Rand.RangeInclusive(1, 5), -1f, this.Wearer, brain, this.def, DamageInfo.SourceCategory.ThingOrUnknown));
                                         }
+                                    }
+                                    if(this.HitPoints <= 0)
+                                    {
+                                        // Gear is destroyed at zero durability once the reset and
+                                        // the brain burn above are done.
+                                        this.Destroy();
                                     }
                                 }
                                 else if (this.Wearer != null && this.Wearer.needs.food.CurLevel > this.Wearer.needs.food.MaxLevel * ResetFoodCost)

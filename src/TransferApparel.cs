@@ -126,10 +126,6 @@ namespace LotusLandStory
                         if (Wearer.needs.food == null)
                         {
                             HitPoints -= 40;
-                            if (HitPoints <= 0)
-                            {
-                                Destroy(DestroyMode.Vanish);
-                            }
                             // Setting the counter straight to the cooldown length makes
                             // IsTransferOn true at once, skipping the remaining wait.
                             ticksOfTransfer = TicksTransferCoolDown;
@@ -145,6 +141,10 @@ namespace LotusLandStory
                                     int dmg = damageAmount;
                                     Wearer.TakeDamage(new DamageInfo(dd, dmg, -1, Wearer, bpr, def, DamageInfo.SourceCategory.ThingOrUnknown));
                                 }
+                            }
+                            if (HitPoints <= 0)
+                            {
+                                Destroy(DestroyMode.Vanish);
                             }
                         }
                         else
