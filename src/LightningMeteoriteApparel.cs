@@ -218,7 +218,7 @@ namespace LotusLandStory
 							// Rest must stay above the cost, so a wearer with exactly 10% rest
 							// cannot use a 10% cost; with max rest 1 and cost 0.1, rest 0.5 drops
 							// to 0.4.
-							if (this.Wearer != null && this.Wearer.needs.rest.CurLevel > this.Wearer.needs.rest.MaxLevel * this.RestLightningStrikeCost)
+							if (this.Wearer != null && this.Wearer.needs.rest != null && this.Wearer.needs.rest.CurLevel > this.Wearer.needs.rest.MaxLevel * this.RestLightningStrikeCost)
 							{
 								this.Wearer.needs.rest.CurLevel = this.Wearer.needs.rest.CurLevel - this.Wearer.needs.rest.MaxLevel * this.RestLightningStrikeCost;
 								// Setting the counter to zero restarts the cooldown; a new use
@@ -307,7 +307,7 @@ namespace LotusLandStory
 						action = delegate(LocalTargetInfo target)
 						{
 							// Same rest rule as lightning, with the meteorite cost.
-							if (this.Wearer != null && this.Wearer.needs.rest.CurLevel > this.Wearer.needs.rest.MaxLevel * this.RestMeteoriteImpactCost)
+							if (this.Wearer != null && this.Wearer.needs.rest != null && this.Wearer.needs.rest.CurLevel > this.Wearer.needs.rest.MaxLevel * this.RestMeteoriteImpactCost)
 							{
 								this.Wearer.needs.rest.CurLevel = this.Wearer.needs.rest.CurLevel - this.Wearer.needs.rest.MaxLevel * this.RestMeteoriteImpactCost;
 								ticksMeteoriteImpacting = this.MeteoriteImpactTimes * this.TicksBetweenMeteoriteImpacts;
@@ -403,7 +403,7 @@ namespace LotusLandStory
 
 		/// <summary>
 		/// Picks a random cell within the radius around the target; index 0 of the radial pattern
-		/// is the target itself, so the offset is skipped for it.
+		/// is the target itself, so the offset is skipped for it. A cell off the map gets no strike.
 		/// </summary>
 		private void DoLightningStrike(IntVec3 intVec3)
 		{
@@ -412,6 +412,10 @@ namespace LotusLandStory
 			if (num2 > 0)
 			{
 				intVec3 += GenRadial.RadialPattern[num2];
+			}
+			if (!intVec3.InBounds(base.MapHeld))
+			{
+				return;
 			}
 			// Lightning is added to the weather event handler of the map holding the gear, which
 			// is the wearer's map while worn.
@@ -428,6 +432,10 @@ namespace LotusLandStory
 			if (num2 > 0)
 			{
 				intVec3 += GenRadial.RadialPattern[num2];
+			}
+			if (!intVec3.InBounds(base.MapHeld))
+			{
+				return;
 			}
 			SkyfallerMaker.SpawnSkyfaller(LLSThingDefOf.LLSFlareIncoming, intVec3, base.MapHeld);
         }

@@ -121,7 +121,7 @@ namespace LotusLandStory
                         {
                             // Rest must stay strictly above the cost; for example, with a max of
                             // 1.0 and a cost of 0.2, a level of exactly 0.2 is refused.
-                            if (Wearer != null && Wearer.needs.rest.CurLevel > Wearer.needs.rest.MaxLevel * RestPowerBeamCost)
+                            if (Wearer != null && Wearer.needs.rest != null && Wearer.needs.rest.CurLevel > Wearer.needs.rest.MaxLevel * RestPowerBeamCost)
                             {
                                 Wearer.needs.rest.CurLevel -= Wearer.needs.rest.MaxLevel * RestPowerBeamCost;
                                 // Firing resets the charge, so a new strike needs the full

@@ -111,7 +111,7 @@ namespace LotusLandStory
                                 // The blast needs rest strictly above the cost; with
                                 // DoShockRestCost 0.2 and max rest 1.0, current rest must exceed
                                 // 0.2, and 0.2 is then subtracted.
-                                if (Wearer != null && Wearer.needs.rest.CurLevel > Wearer.needs.rest.MaxLevel * DoShockRestCost)
+                                if (Wearer != null && Wearer.needs.rest != null && Wearer.needs.rest.CurLevel > Wearer.needs.rest.MaxLevel * DoShockRestCost)
                                 {
                                     // 重置 冲击波
                                     ticksOfShock = 0;

@@ -94,7 +94,7 @@ namespace LotusLandStory
                             // The cost is a fraction of max rest: with the default 0.1 and max
                             // 1.0, rest must be above 0.1 and drops by 0.1, so a full bar allows
                             // about nine jumps.
-                            if (Wearer != null && Wearer.needs.rest.CurLevel > Wearer.needs.rest.MaxLevel * RestTransferCost)
+                            if (Wearer != null && Wearer.needs.rest != null && Wearer.needs.rest.CurLevel > Wearer.needs.rest.MaxLevel * RestTransferCost)
                             {
                                 Wearer.needs.rest.CurLevel -= Wearer.needs.rest.MaxLevel * RestTransferCost;
                                 // Restarting the counter at zero puts the item back into cooldown;

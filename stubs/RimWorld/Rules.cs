@@ -39,6 +39,11 @@ namespace Verse
 		public override string ToString() => "(" + x + ", " + y + ", " + z + ")";
 	}
 
+	public static class GenGrid
+	{
+		public static bool InBounds(this IntVec3 c, Map map) => c.x >= 0 && c.z >= 0 && c.x < map.Size.x && c.z < map.Size.z;
+	}
+
 	public static class GenRadial
 	{
 		private const int MaxRadius = 50;
