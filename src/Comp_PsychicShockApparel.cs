@@ -32,9 +32,8 @@ namespace LotusLandStory
         private bool CanDoReHit()
         {
             Apparel apparel = this.parent as Apparel;
-            var apparelTemp = apparel;
             // Repair stops at MaxHitPoints and never runs while the gear is worn.
-            if(apparel != null && apparelTemp.Wearer == null && ticksOfReHit >= this.ticksBetweenReHit && this.parent.HitPoints < this.parent.MaxHitPoints)
+            if(apparel != null && apparel.Wearer == null && ticksOfReHit >= this.ticksBetweenReHit && this.parent.HitPoints < this.parent.MaxHitPoints)
             {
                 return true;
             }

@@ -257,10 +257,7 @@ namespace LotusLandStory
 									BodyPartRecord brain = this.Wearer.health.hediffSet.GetBrain();
                                     if (brain != null)
 									{
-										int num = Rand.RangeInclusive(1, 5);
-										DamageDef damageDef = DamageDefOf.Flame;
-										int amount = num;
-										this.Wearer.TakeDamage(new DamageInfo(damageDef, amount, -1f, this.Wearer, brain, def, DamageInfo.SourceCategory.ThingOrUnknown));
+										this.Wearer.TakeDamage(new DamageInfo(DamageDefOf.Flame, Rand.RangeInclusive(1, 5), -1f, this.Wearer, brain, def, DamageInfo.SourceCategory.ThingOrUnknown));
                                     }
                                 }
 								if (this.HitPoints <= 0)
@@ -281,10 +278,7 @@ namespace LotusLandStory
 									BodyPartRecord brain2 = this.Wearer.health.hediffSet.GetBrain();
 									if (brain2 != null)
 									{
-										int num2 = Rand.RangeInclusive(1, 5);
-										DamageDef damageDef2 = DamageDefOf.Flame;
-                                        int amount2 = num2;
-										this.Wearer.TakeDamage(new DamageInfo(damageDef2, amount2, -1f, this.Wearer, brain2, def, DamageInfo.SourceCategory.ThingOrUnknown));
+										this.Wearer.TakeDamage(new DamageInfo(DamageDefOf.Flame, Rand.RangeInclusive(1, 5), -1f, this.Wearer, brain2, def, DamageInfo.SourceCategory.ThingOrUnknown));
 									}
 								}
 							}
@@ -341,10 +335,7 @@ namespace LotusLandStory
 									BodyPartRecord brain = this.Wearer.health.hediffSet.GetBrain();
                                     if (brain != null)
 									{
-										int num = Rand.RangeInclusive(1, 5);
-										DamageDef damageDef = DamageDefOf.Flame;
-										int amount = num;
-										this.Wearer.TakeDamage(new DamageInfo(damageDef, amount, -1f, this.Wearer, brain, def, DamageInfo.SourceCategory.ThingOrUnknown));
+										this.Wearer.TakeDamage(new DamageInfo(DamageDefOf.Flame, Rand.RangeInclusive(1, 5), -1f, this.Wearer, brain, def, DamageInfo.SourceCategory.ThingOrUnknown));
                                     }
                                 }
 								if (this.HitPoints <= 0)
@@ -361,10 +352,7 @@ namespace LotusLandStory
 									BodyPartRecord brain2 = this.Wearer.health.hediffSet.GetBrain();
 									if (brain2 != null)
 									{
-										int num2 = Rand.RangeInclusive(1, 5);
-										DamageDef damageDef2 = DamageDefOf.Flame;
-                                        int amount2 = num2;
-										this.Wearer.TakeDamage(new DamageInfo(damageDef2, amount2, -1f, this.Wearer, brain2, def, DamageInfo.SourceCategory.ThingOrUnknown));
+										this.Wearer.TakeDamage(new DamageInfo(DamageDefOf.Flame, Rand.RangeInclusive(1, 5), -1f, this.Wearer, brain2, def, DamageInfo.SourceCategory.ThingOrUnknown));
 									}
 								}
 							}

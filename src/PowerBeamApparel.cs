@@ -170,10 +170,7 @@ namespace LotusLandStory
                                     BodyPartRecord brain = Wearer.health.hediffSet.GetBrain();
                                     if (brain != null)
                                     {
-                                        int randomDamge = Rand.RangeInclusive(1, 5);
-                                        DamageDef damageDef = DamageDefOf.Flame;
-                                        int num = randomDamge;
-                                        Wearer.TakeDamage(new DamageInfo(damageDef, num, -1f, Wearer, brain, def));
+                                        Wearer.TakeDamage(new DamageInfo(DamageDefOf.Flame, Rand.RangeInclusive(1, 5), -1f, Wearer, brain, def));
                                     }
                                 }
                                 if (HitPoints <= 0)
@@ -190,10 +187,7 @@ namespace LotusLandStory
                                     BodyPartRecord brain2 = Wearer.health.hediffSet.GetBrain();
                                     if (brain2 != null)
                                     {
-                                        int randomDamge = Rand.RangeInclusive(1, 5);
-                                        DamageDef damageDef = DamageDefOf.Flame;
-                                        int num = randomDamge;
-                                        Wearer.TakeDamage(new DamageInfo(damageDef, num, -1f, Wearer, brain2, def));
+                                        Wearer.TakeDamage(new DamageInfo(DamageDefOf.Flame, Rand.RangeInclusive(1, 5), -1f, Wearer, brain2, def));
                                     }
                                 }
                             }

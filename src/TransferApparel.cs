@@ -136,10 +136,7 @@ namespace LotusLandStory
                                 BodyPartRecord bpr = Wearer.health.hediffSet.GetBrain();
                                 if (bpr != null)
                                 {
-                                    int damageAmount = Verse.Rand.RangeInclusive(1, 5);
-                                    DamageDef dd = DamageDefOf.Flame;
-                                    int dmg = damageAmount;
-                                    Wearer.TakeDamage(new DamageInfo(dd, dmg, -1, Wearer, bpr, def, DamageInfo.SourceCategory.ThingOrUnknown));
+                                    Wearer.TakeDamage(new DamageInfo(DamageDefOf.Flame, Verse.Rand.RangeInclusive(1, 5), -1, Wearer, bpr, def, DamageInfo.SourceCategory.ThingOrUnknown));
                                 }
                             }
                             if (HitPoints <= 0)
@@ -160,10 +157,7 @@ namespace LotusLandStory
                                     BodyPartRecord bpr = Wearer.health.hediffSet.GetBrain();
                                     if (bpr != null)
                                     {
-                                        int damageAmount = Verse.Rand.RangeInclusive(1, 5);
-                                        DamageDef dd = DamageDefOf.Flame;
-                                        int dmg = damageAmount;
-                                        Wearer.TakeDamage(new DamageInfo(dd, dmg, -1, Wearer, bpr, def, DamageInfo.SourceCategory.ThingOrUnknown));
+                                        Wearer.TakeDamage(new DamageInfo(DamageDefOf.Flame, Verse.Rand.RangeInclusive(1, 5), -1, Wearer, bpr, def, DamageInfo.SourceCategory.ThingOrUnknown));
                                     }
                                 }
                             }
@@ -219,12 +213,11 @@ namespace LotusLandStory
         }
         private bool CanDoReHit()
         {
-            Thing thing = parent;
-            Apparel thingA = thing as Apparel;
+            Apparel apparel = parent as Apparel;
 
             // A worn item never repairs, and the counter stays where it was until the item is
             // taken off.
-            if (thingA != null && thingA.Wearer == null)
+            if (apparel != null && apparel.Wearer == null)
             {
                 if (ticksOfReHit >= ticksBetweenReHit && parent.HitPoints < parent.MaxHitPoints)
                 {
