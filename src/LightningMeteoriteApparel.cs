@@ -92,23 +92,23 @@ namespace LotusLandStory
             // Throws if the def has no Comp_LightningMeteoriteApparel, since the result is used
             // without a null check.
             Comp_LightningMeteoriteApparel compThingData = base.GetComp<Comp_LightningMeteoriteApparel>();
-			if (compThingData.props is CompProperties_LightningMeteoriteApparel)
+			if (compThingData.props is CompProperties_LightningMeteoriteApparel properties)
 			{
-				this.ChanceGetBrainHurt = ((CompProperties_LightningMeteoriteApparel)compThingData.props).chanceGetBrainHurt;
+				this.ChanceGetBrainHurt = properties.chanceGetBrainHurt;
 
-				this.TicksLightningStrikeCoolDown = ((CompProperties_LightningMeteoriteApparel)compThingData.props).ticksLightningStrikeCoolDown;
-				this.LightningStrikeRadius = ((CompProperties_LightningMeteoriteApparel)compThingData.props).lightningStrikeRadius;
-				this.LightningStrikeTimes = ((CompProperties_LightningMeteoriteApparel)compThingData.props).lightningStrikeTimes;
-				this.TicksBetweenLightningStrikes = ((CompProperties_LightningMeteoriteApparel)compThingData.props).ticksBetweenLightningStrikes;
-				this.RestLightningStrikeCost = ((CompProperties_LightningMeteoriteApparel)compThingData.props).restLightningStrikeCost;
-				this.FoodLightningStrikeResetCost = ((CompProperties_LightningMeteoriteApparel)compThingData.props).foodLightningStrikeResetCost;
+				this.TicksLightningStrikeCoolDown = properties.ticksLightningStrikeCoolDown;
+				this.LightningStrikeRadius = properties.lightningStrikeRadius;
+				this.LightningStrikeTimes = properties.lightningStrikeTimes;
+				this.TicksBetweenLightningStrikes = properties.ticksBetweenLightningStrikes;
+				this.RestLightningStrikeCost = properties.restLightningStrikeCost;
+				this.FoodLightningStrikeResetCost = properties.foodLightningStrikeResetCost;
 
-				this.TicksMeteoriteImpactCoolDown = ((CompProperties_LightningMeteoriteApparel)compThingData.props).ticksMeteoriteImpactCoolDown;
-				this.MeteoriteImpactRadius = ((CompProperties_LightningMeteoriteApparel)compThingData.props).meteoriteImpactRadius;
-				this.MeteoriteImpactTimes = ((CompProperties_LightningMeteoriteApparel)compThingData.props).meteoriteImpactTimes;
-				this.TicksBetweenMeteoriteImpacts = ((CompProperties_LightningMeteoriteApparel)compThingData.props).ticksBetweenMeteoriteImpacts;
-				this.RestMeteoriteImpactCost = ((CompProperties_LightningMeteoriteApparel)compThingData.props).restMeteoriteImpactCost;
-				this.FoodMeteoriteImpactResetCost = ((CompProperties_LightningMeteoriteApparel)compThingData.props).foodMeteoriteImpactResetCost;
+				this.TicksMeteoriteImpactCoolDown = properties.ticksMeteoriteImpactCoolDown;
+				this.MeteoriteImpactRadius = properties.meteoriteImpactRadius;
+				this.MeteoriteImpactTimes = properties.meteoriteImpactTimes;
+				this.TicksBetweenMeteoriteImpacts = properties.ticksBetweenMeteoriteImpacts;
+				this.RestMeteoriteImpactCost = properties.restMeteoriteImpactCost;
+				this.FoodMeteoriteImpactResetCost = properties.foodMeteoriteImpactResetCost;
 			}
 			else
 			{
@@ -123,23 +123,23 @@ namespace LotusLandStory
         private void DataFresh()
         {
             Comp_LightningMeteoriteApparel compThingData = base.GetComp<Comp_LightningMeteoriteApparel>();
-			if (compThingData.props is CompProperties_LightningMeteoriteApparel)
+			if (compThingData.props is CompProperties_LightningMeteoriteApparel properties)
 			{
-				this.ChanceGetBrainHurt = ((CompProperties_LightningMeteoriteApparel)compThingData.props).chanceGetBrainHurt;
+				this.ChanceGetBrainHurt = properties.chanceGetBrainHurt;
 
-				this.TicksLightningStrikeCoolDown = ((CompProperties_LightningMeteoriteApparel)compThingData.props).ticksLightningStrikeCoolDown;
-				this.LightningStrikeRadius = ((CompProperties_LightningMeteoriteApparel)compThingData.props).lightningStrikeRadius;
-				this.LightningStrikeTimes = ((CompProperties_LightningMeteoriteApparel)compThingData.props).lightningStrikeTimes;
-				this.TicksBetweenLightningStrikes = ((CompProperties_LightningMeteoriteApparel)compThingData.props).ticksBetweenLightningStrikes;
-				this.RestLightningStrikeCost = ((CompProperties_LightningMeteoriteApparel)compThingData.props).restLightningStrikeCost;
-				this.FoodLightningStrikeResetCost = ((CompProperties_LightningMeteoriteApparel)compThingData.props).foodLightningStrikeResetCost;
+				this.TicksLightningStrikeCoolDown = properties.ticksLightningStrikeCoolDown;
+				this.LightningStrikeRadius = properties.lightningStrikeRadius;
+				this.LightningStrikeTimes = properties.lightningStrikeTimes;
+				this.TicksBetweenLightningStrikes = properties.ticksBetweenLightningStrikes;
+				this.RestLightningStrikeCost = properties.restLightningStrikeCost;
+				this.FoodLightningStrikeResetCost = properties.foodLightningStrikeResetCost;
 
-				this.TicksMeteoriteImpactCoolDown = ((CompProperties_LightningMeteoriteApparel)compThingData.props).ticksMeteoriteImpactCoolDown;
-				this.MeteoriteImpactRadius = ((CompProperties_LightningMeteoriteApparel)compThingData.props).meteoriteImpactRadius;
-				this.MeteoriteImpactTimes = ((CompProperties_LightningMeteoriteApparel)compThingData.props).meteoriteImpactTimes;
-				this.TicksBetweenMeteoriteImpacts = ((CompProperties_LightningMeteoriteApparel)compThingData.props).ticksBetweenMeteoriteImpacts;
-				this.RestMeteoriteImpactCost = ((CompProperties_LightningMeteoriteApparel)compThingData.props).restMeteoriteImpactCost;
-				this.FoodMeteoriteImpactResetCost = ((CompProperties_LightningMeteoriteApparel)compThingData.props).foodMeteoriteImpactResetCost;
+				this.TicksMeteoriteImpactCoolDown = properties.ticksMeteoriteImpactCoolDown;
+				this.MeteoriteImpactRadius = properties.meteoriteImpactRadius;
+				this.MeteoriteImpactTimes = properties.meteoriteImpactTimes;
+				this.TicksBetweenMeteoriteImpacts = properties.ticksBetweenMeteoriteImpacts;
+				this.RestMeteoriteImpactCost = properties.restMeteoriteImpactCost;
+				this.FoodMeteoriteImpactResetCost = properties.foodMeteoriteImpactResetCost;
             }
             this.canFreshNow = false;
         }

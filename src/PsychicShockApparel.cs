@@ -37,13 +37,13 @@ namespace LotusLandStory
             // GetComp returns null when the def lists no such comp, which would make the props
             // check below throw.
             Comp_PsychicShockApparel comp = this.GetComp<Comp_PsychicShockApparel>();
-            if (comp.props is CompProperties_PsychicShockApparel)
+            if (comp.props is CompProperties_PsychicShockApparel properties)
             {
-                this.TicksCoolDownPsychicShock = ((CompProperties_PsychicShockApparel)comp.props).ticksCoolDownPsychicShock;
-                this.RadiusPsychicShock = ((CompProperties_PsychicShockApparel)comp.props).radiusPsychicShock;
-                this.ChanceGetBrainHurt = ((CompProperties_PsychicShockApparel)comp.props).chanceGetBrainHurt;
-                this.DoShockRestCost = ((CompProperties_PsychicShockApparel)comp.props).doShockRestCost;
-                this.ResetFoodCost = ((CompProperties_PsychicShockApparel)comp.props).resetFoodCost;
+                this.TicksCoolDownPsychicShock = properties.ticksCoolDownPsychicShock;
+                this.RadiusPsychicShock = properties.radiusPsychicShock;
+                this.ChanceGetBrainHurt = properties.chanceGetBrainHurt;
+                this.DoShockRestCost = properties.doShockRestCost;
+                this.ResetFoodCost = properties.resetFoodCost;
             }
             else
             {
@@ -58,13 +58,13 @@ namespace LotusLandStory
         private void DataFresh()
         {
             Comp_PsychicShockApparel comp = this.GetComp<Comp_PsychicShockApparel>();
-            if (comp.props is CompProperties_PsychicShockApparel)
+            if (comp.props is CompProperties_PsychicShockApparel properties)
             {
-                this.TicksCoolDownPsychicShock = ((CompProperties_PsychicShockApparel)comp.props).ticksCoolDownPsychicShock;
-                this.RadiusPsychicShock = ((CompProperties_PsychicShockApparel)comp.props).radiusPsychicShock;
-                this.ChanceGetBrainHurt = ((CompProperties_PsychicShockApparel)comp.props).chanceGetBrainHurt;
-                this.DoShockRestCost = ((CompProperties_PsychicShockApparel)comp.props).doShockRestCost;
-                this.ResetFoodCost = ((CompProperties_PsychicShockApparel)comp.props).resetFoodCost;
+                this.TicksCoolDownPsychicShock = properties.ticksCoolDownPsychicShock;
+                this.RadiusPsychicShock = properties.radiusPsychicShock;
+                this.ChanceGetBrainHurt = properties.chanceGetBrainHurt;
+                this.DoShockRestCost = properties.doShockRestCost;
+                this.ResetFoodCost = properties.resetFoodCost;
             }
             this.canFreshNow = false;
         }
@@ -199,7 +199,7 @@ namespace LotusLandStory
                                         {
                                             // Brain burn deals 1 to 5 flame damage aimed directly
                                             // at the brain part.
-                                            this.Wearer.TakeDamage(new DamageInfo(DamageDefOf.Flame, (int)Rand.RangeInclusive(1, 5), -1f, this.Wearer, brain, this.def, DamageInfo.SourceCategory.ThingOrUnknown));
+                                            this.Wearer.TakeDamage(new DamageInfo(DamageDefOf.Flame, Rand.RangeInclusive(1, 5), -1f, this.Wearer, brain, this.def, DamageInfo.SourceCategory.ThingOrUnknown));
                                         }
                                     }
                                     if(this.HitPoints <= 0)
@@ -221,7 +221,7 @@ namespace LotusLandStory
                                         BodyPartRecord brain = this.Wearer.health.hediffSet.GetBrain();
                                         if (brain != null)
                                         {
-                                            this.Wearer.TakeDamage(new DamageInfo(DamageDefOf.Flame, (int)Rand.RangeInclusive(1, 5), -1f, this.Wearer, brain, this.def, DamageInfo.SourceCategory.ThingOrUnknown));
+                                            this.Wearer.TakeDamage(new DamageInfo(DamageDefOf.Flame, Rand.RangeInclusive(1, 5), -1f, this.Wearer, brain, this.def, DamageInfo.SourceCategory.ThingOrUnknown));
                                         }
                                     }
                                 }
