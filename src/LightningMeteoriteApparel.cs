@@ -18,8 +18,8 @@ namespace LotusLandStory
 		private int ticksOfLightningStrike;
 		private int ticksOfMeteoriteImpact;
 
-		private IntVec3 tempLightningStrikeIntVec3;
-		private IntVec3 tempMeteoriteImpactIntVec3;
+		private IntVec3 lightningStrikeCell;
+		private IntVec3 meteoriteImpactCell;
 		
 		/// <summary>
 		/// Defaults match the comp properties and are used until those are copied in.
@@ -178,7 +178,7 @@ namespace LotusLandStory
 				if (ticksToNextLightningStrike >= TicksBetweenLightningStrikes)
 				{
 					ticksToNextLightningStrike = 0;
-					DoLightningStrike(tempLightningStrikeIntVec3);
+					DoLightningStrike(lightningStrikeCell);
 				}
 			}
 			if (ticksMeteoriteImpacting > 0)
@@ -188,7 +188,7 @@ namespace LotusLandStory
 				if (ticksToNextMeteoriteImpact >= TicksBetweenMeteoriteImpacts)
 				{
 					ticksToNextMeteoriteImpact = 0;
-                    DoMeteoriteImpact(tempMeteoriteImpactIntVec3);
+                    DoMeteoriteImpact(meteoriteImpactCell);
 				}
 			}
 			// Checked after the barrages, so on the first tick the barrage timing still uses the
@@ -224,7 +224,7 @@ namespace LotusLandStory
 								// Setting the counter to zero restarts the cooldown; a new use
 								// while a barrage runs moves its target and restarts its length.
 								ticksLightningStriking = this.LightningStrikeTimes * this.TicksBetweenLightningStrikes;
-								tempLightningStrikeIntVec3 = target.Cell;
+								lightningStrikeCell = target.Cell;
 								this.ticksOfLightningStrike = 0;
 							}
 							else
@@ -305,7 +305,7 @@ namespace LotusLandStory
 							{
 								this.Wearer.needs.rest.CurLevel = this.Wearer.needs.rest.CurLevel - this.Wearer.needs.rest.MaxLevel * this.RestMeteoriteImpactCost;
 								ticksMeteoriteImpacting = this.MeteoriteImpactTimes * this.TicksBetweenMeteoriteImpacts;
-								tempMeteoriteImpactIntVec3 = target.Cell;
+								meteoriteImpactCell = target.Cell;
 								this.ticksOfMeteoriteImpact = 0;
 							}
 							else
@@ -393,39 +393,39 @@ namespace LotusLandStory
 		/// Picks a random cell within the radius around the target; index 0 of the radial pattern
 		/// is the target itself, so the offset is skipped for it. A cell off the map gets no strike.
 		/// </summary>
-		private void DoLightningStrike(IntVec3 intVec3)
+		private void DoLightningStrike(IntVec3 cell)
 		{
-			int num = GenRadial.NumCellsInRadius(LightningStrikeRadius);
-			int num2 = Rand.Range(0, num);
-			if (num2 > 0)
+			int cellCount = GenRadial.NumCellsInRadius(LightningStrikeRadius);
+			int cellIndex = Rand.Range(0, cellCount);
+			if (cellIndex > 0)
 			{
-				intVec3 += GenRadial.RadialPattern[num2];
+				cell += GenRadial.RadialPattern[cellIndex];
 			}
-			if (!intVec3.InBounds(base.MapHeld))
+			if (!cell.InBounds(base.MapHeld))
 			{
 				return;
 			}
 			// Lightning is added to the weather event handler of the map holding the gear, which
 			// is the wearer's map while worn.
-			base.MapHeld.weatherManager.eventHandler.AddEvent(new WeatherEvent_LightningStrike(base.MapHeld, intVec3));
+			base.MapHeld.weatherManager.eventHandler.AddEvent(new WeatherEvent_LightningStrike(base.MapHeld, cell));
 		}
         
 		/// <summary>
 		/// Same random cell choice as lightning, using the meteorite radius.
 		/// </summary>
-		private void DoMeteoriteImpact(IntVec3 intVec3)
+		private void DoMeteoriteImpact(IntVec3 cell)
         {
-            int num = GenRadial.NumCellsInRadius(MeteoriteImpactRadius);
-			int num2 = Rand.Range(0, num);
-			if (num2 > 0)
+            int cellCount = GenRadial.NumCellsInRadius(MeteoriteImpactRadius);
+			int cellIndex = Rand.Range(0, cellCount);
+			if (cellIndex > 0)
 			{
-				intVec3 += GenRadial.RadialPattern[num2];
+				cell += GenRadial.RadialPattern[cellIndex];
 			}
-			if (!intVec3.InBounds(base.MapHeld))
+			if (!cell.InBounds(base.MapHeld))
 			{
 				return;
 			}
-			SkyfallerMaker.SpawnSkyfaller(LLSThingDefOf.LLSFlareIncoming, intVec3, base.MapHeld);
+			SkyfallerMaker.SpawnSkyfaller(LLSThingDefOf.LLSFlareIncoming, cell, base.MapHeld);
         }
 	}
 }

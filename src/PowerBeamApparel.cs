@@ -127,13 +127,13 @@ namespace LotusLandStory
                                 // Firing resets the charge, so a new strike needs the full
                                 // cooldown again or a recharge.
                                 ticksOfPowerBeam = 0;
-                                PowerBeam starbeamShell = (PowerBeam)GenSpawn.Spawn(ThingDefOf.PowerBeam, target.Cell, Wearer.MapHeld);
+                                PowerBeam powerBeam = (PowerBeam)GenSpawn.Spawn(ThingDefOf.PowerBeam, target.Cell, Wearer.MapHeld);
                                 // The beam lasts 600 ticks regardless of tuning; weaponDef marks
                                 // this item as the source for logs.
-                                starbeamShell.duration = 600;
-                                starbeamShell.instigator = Wearer;
-                                starbeamShell.weaponDef = def;
-                                starbeamShell.StartStrike();
+                                powerBeam.duration = 600;
+                                powerBeam.instigator = Wearer;
+                                powerBeam.weaponDef = def;
+                                powerBeam.StartStrike();
                             }
                             else
                             {

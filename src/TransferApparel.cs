@@ -27,12 +27,12 @@ namespace LotusLandStory
             base.SpawnSetup(map, respawningAfterLoad);
             Comp_TransferApparel tempComp = base.GetComp<Comp_TransferApparel>();
             // Without these props the fields keep their built-in defaults.
-            if (tempComp.props is CompProperties_TransferApparel LLS)
+            if (tempComp.props is CompProperties_TransferApparel properties)
             {
-                ChanceGetBrainHurt = LLS.chanceGetBrainHurt;
-                TicksTransferCoolDown = LLS.ticksTransferCoolDown;
-                RestTransferCost = LLS.restTransferCost;
-                FoodResetCost = LLS.foodResetCost;
+                ChanceGetBrainHurt = properties.chanceGetBrainHurt;
+                TicksTransferCoolDown = properties.ticksTransferCoolDown;
+                RestTransferCost = properties.restTransferCost;
+                FoodResetCost = properties.foodResetCost;
             }
             else
             {
@@ -43,12 +43,12 @@ namespace LotusLandStory
         public void DataFresh()
         {
             Comp_TransferApparel tempComp = base.GetComp<Comp_TransferApparel>();
-            if (tempComp.props is CompProperties_TransferApparel LLS)
+            if (tempComp.props is CompProperties_TransferApparel properties)
             {
-                ChanceGetBrainHurt = LLS.chanceGetBrainHurt;
-                TicksTransferCoolDown = LLS.ticksTransferCoolDown;
-                RestTransferCost = LLS.restTransferCost;
-                FoodResetCost = LLS.foodResetCost;
+                ChanceGetBrainHurt = properties.chanceGetBrainHurt;
+                TicksTransferCoolDown = properties.ticksTransferCoolDown;
+                RestTransferCost = properties.restTransferCost;
+                FoodResetCost = properties.foodResetCost;
             }
             canFreshNow = false;
         }
@@ -118,8 +118,8 @@ namespace LotusLandStory
                 }
                 else
                 {
-                    Command_Action tempCommandOn = new Command_Action();
-                    tempCommandOn.action = delegate
+                    Command_Action commandReset = new Command_Action();
+                    commandReset.action = delegate
                     {
                         // Wearers with no food need pay in durability instead: 40 hit points per
                         // reset, and the item is destroyed once hit points reach zero.
@@ -133,10 +133,10 @@ namespace LotusLandStory
                             // damage is 1 to 5 flame to the brain, sourced from the wearer.
                             if (Verse.Rand.Chance(ChanceGetBrainHurt))
                             {
-                                BodyPartRecord bpr = Wearer.health.hediffSet.GetBrain();
-                                if (bpr != null)
+                                BodyPartRecord brain = Wearer.health.hediffSet.GetBrain();
+                                if (brain != null)
                                 {
-                                    Wearer.TakeDamage(new DamageInfo(DamageDefOf.Flame, Verse.Rand.RangeInclusive(1, 5), -1, Wearer, bpr, def, DamageInfo.SourceCategory.ThingOrUnknown));
+                                    Wearer.TakeDamage(new DamageInfo(DamageDefOf.Flame, Verse.Rand.RangeInclusive(1, 5), -1, Wearer, brain, def, DamageInfo.SourceCategory.ThingOrUnknown));
                                 }
                             }
                             if (HitPoints <= 0)
@@ -154,10 +154,10 @@ namespace LotusLandStory
                                 ticksOfTransfer = TicksTransferCoolDown;
                                 if (Verse.Rand.Chance(ChanceGetBrainHurt))
                                 {
-                                    BodyPartRecord bpr = Wearer.health.hediffSet.GetBrain();
-                                    if (bpr != null)
+                                    BodyPartRecord brain = Wearer.health.hediffSet.GetBrain();
+                                    if (brain != null)
                                     {
-                                        Wearer.TakeDamage(new DamageInfo(DamageDefOf.Flame, Verse.Rand.RangeInclusive(1, 5), -1, Wearer, bpr, def, DamageInfo.SourceCategory.ThingOrUnknown));
+                                        Wearer.TakeDamage(new DamageInfo(DamageDefOf.Flame, Verse.Rand.RangeInclusive(1, 5), -1, Wearer, brain, def, DamageInfo.SourceCategory.ThingOrUnknown));
                                     }
                                 }
                             }
@@ -168,11 +168,11 @@ namespace LotusLandStory
                             }
                         }
                     };
-                    tempCommandOn.defaultLabel = "LLSTransferOffLabel".Translate();
-                    tempCommandOn.defaultDesc = "LLSTransferOffDESC".Translate();
-                    tempCommandOn.icon = LLSTransferOff;
-                    tempCommandOn.hotKey = KeyBindingDefOf.Misc8;
-                    yield return tempCommandOn;
+                    commandReset.defaultLabel = "LLSTransferOffLabel".Translate();
+                    commandReset.defaultDesc = "LLSTransferOffDESC".Translate();
+                    commandReset.icon = LLSTransferOff;
+                    commandReset.hotKey = KeyBindingDefOf.Misc8;
+                    yield return commandReset;
                 }
             }
             yield break;
